@@ -109,7 +109,7 @@ namespace Quatetro.Bradevo.Service.DB.Repositories
 			try
 			{
 				// Dapper.Contrib matches the row on Id; true means a row was changed.
-				var result = _dbConnection.Update(game);
+				var result = _dbConnection.Update<Game>(game);
 				return result;
 			}
 			catch (Exception e)
