@@ -14,12 +14,20 @@ namespace Quatetro.Bradevo.Common.Utils
     public class AmazonUtility
     {
         private static readonly ILogger Logger = Utils.Logger.Default;
+
+        // With the appSetting S3_SERVICE_URL the client goes to that endpoint, path style.
+        public static AmazonS3Client CreateClient(AWSCredentials credentials)
+        {
+            string serviceUrl = System.Configuration.ConfigurationManager.AppSettings["S3_SERVICE_URL"];
+            if (string.IsNullOrEmpty(serviceUrl)) return new AmazonS3Client(credentials, RegionEndpoint.EUWest2);
+            return new AmazonS3Client(credentials, new AmazonS3Config { ServiceURL = serviceUrl, ForcePathStyle = true, AuthenticationRegion = RegionEndpoint.EUWest2.SystemName });
+        }
         public static string GetLastStableVersion()
         {
             try
             {
                 AWSCredentials credentials = new BasicAWSCredentials(Globals.ACCESS_KEY, Globals.SECRET_KEY);
-                var client = new AmazonS3Client(credentials, RegionEndpoint.EUWest2);
+                var client = CreateClient(credentials);
                 GetObjectRequest request = new GetObjectRequest
                 {
                     BucketName = "update.vendor.example",
@@ -58,7 +66,7 @@ namespace Quatetro.Bradevo.Common.Utils
             {
                 bool permisson = false;
                 AWSCredentials credentials = new BasicAWSCredentials(Globals.ACCESS_KEY, Globals.SECRET_KEY);
-                var client = new AmazonS3Client(credentials, RegionEndpoint.EUWest2);
+                var client = CreateClient(credentials);
                 S3FileInfo fileInfo = new S3FileInfo(client, "update.vendor.example/Releases", "Release-beta.data");
 
                 GetObjectRequest request = new GetObjectRequest()
@@ -169,7 +177,7 @@ namespace Quatetro.Bradevo.Common.Utils
                 if(client == null)
                 {
                     AWSCredentials credentials = new BasicAWSCredentials(Globals.ACCESS_KEY, Globals.SECRET_KEY);
-                    client = new AmazonS3Client(credentials, RegionEndpoint.EUWest2);
+                    client = CreateClient(credentials);
                 }
                 return new TransferUtility(client);
             }

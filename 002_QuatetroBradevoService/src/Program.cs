@@ -106,7 +106,7 @@ namespace Quatetro.Bradevo.Service
                 AWSCredentials credentials = new BasicAWSCredentials(Globals.ACCESS_KEY, Globals.SECRET_KEY);
                 // One client for the lifetime of the service, in the EU West 2 region;
                 // CompressLogs hands it to AmazonUtility for each upload.
-                _client = new AmazonS3Client(credentials, RegionEndpoint.EUWest2);
+                _client = AmazonUtility.CreateClient(credentials);
             }
 
             public bool Start(HostControl hostControl)
