@@ -87,7 +87,7 @@ namespace Quatetro.Bradevo.Common.Utils
         public static bool isLoggingActive()
         {
            // True only for Debug exactly, so Trace counts as inactive.
-           bool isActive = LogManager.Configuration.Variables["logLevel"].ToString() == LogLevel.Debug.Name;
+           bool isActive = LogManager.Configuration.Variables["logLevel"].Render(LogEventInfo.CreateNullEvent()) == LogLevel.Debug.Name;
             return isActive;
         }
     }
