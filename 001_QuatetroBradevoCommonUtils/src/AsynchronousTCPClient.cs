@@ -190,7 +190,8 @@ namespace Quatetro.Bradevo.Common.Utils
         /// </summary>
         private void ReconnectConnection()
         {
-            m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
+            // A socket reset by the peer is no longer connected and cannot be shut down.
+            if (m_connectionInfo.Socket.Connected) m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
             m_connectionInfo.Socket.Close();
             ConnectionClosed?.Invoke();
         }
