@@ -167,7 +167,8 @@ namespace Quatetro.Bradevo.Installer
                 if (File.Exists(srcPath))
                 {
                     InstallManager.CopyOrReplace("Quatetro.Bradevo.Installer.exe");
-                    InstallManager.CopyOrReplace("Ionic.Zip.Reduced.dll");
+                    InstallManager.CopyOrReplace("Quatetro.Bradevo.Installer.exe.config");
+                    InstallManager.CopyOrReplace("DotNetZip.dll");
                     InstallManager.CopyOrReplace("AWSSDK.Core.dll");
                     InstallManager.CopyOrReplace("AWSSDK.S3.dll");
                     InstallManager.CopyOrReplace("Quatetro.Bradevo.Common.dll");
