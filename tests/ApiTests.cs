@@ -68,6 +68,22 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
+        public void UpdateSystemInfoPutsKeyAndSystemInfo_AndAn401AnswerReturnsTrue()
+        {
+            using (var api = new ApiListener { Status = 401, Answer = "{\"error\":\"Unauthorized\"}" })
+            {
+                Assert.True(new APIManager().UpdateSystemInfo("test-uuid", "test-key", "1.0.0", "2.3", "Linux").Result);
+                string request = api.Requests.Single();
+                Assert.StartsWith("PUT /bowlingcenters/test-uuid ", request);
+                JObject body = JObject.Parse(request.Substring(request.IndexOf('{')));
+                Assert.Equal("test-key", (string)body["key"]);
+                Assert.Equal("1.0.0", (string)body["changeset"]["agent"]);
+                Assert.Equal("2.3", (string)body["changeset"]["scoringSystemVersion"]);
+                Assert.Equal("Linux", (string)body["changeset"]["operatingSystem"]);
+            }
+        }
+
+        [Fact]
         public void HousekeepingFetchesTheSyslogLevel_AndAnUnknownLevelChangesNothing()
         {
             Support.SetConfig("uuid", "test-uuid");

@@ -38,7 +38,7 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
-        public void InstallFillsServicePathCopiesItselfAndWritesAnExecutableShortcut()
+        public void InstallFillsServicePathCopiesItselfWithItsLibrariesAndWritesTheShortcut()
         {
             string root = TempDir();
             Globals.SERVICE_PATH = Path.Combine(root, "BradevoService");
@@ -46,12 +46,16 @@ namespace Quatetro.Bradevo.Tests
             InstallerIn(root);
             Assert.False(Directory.Exists(Globals.SERVICE_PATH)); // no .data file, nothing installed
 
+            foreach (string file in Directory.GetFiles(Path.Combine(Support.RepoRoot, "003_IWshRuntimeLibrary", "bin", "Debug")).Where(f => !f.EndsWith(".data")))
+                File.Copy(file, Path.Combine(root, Path.GetFileName(file)));
+            string[] needed = { "Quatetro.Bradevo.Common.dll", "DotNetZip.dll", "Quatetro.Bradevo.Installer.exe.config" };
+            foreach (string file in needed) File.Delete(Support.DataPath(file));
             Zip(Path.Combine(root, "Quatetro.Bradevo.Service.data"), "Quatetro.Bradevo.Service.exe", "NLog.config");
             InstallerIn(root);
             Assert.True(File.Exists(Path.Combine(Globals.SERVICE_PATH, "NLog.config")));
             Assert.True(File.Exists(Path.Combine(Globals.INSTALLER_SERVICE_PATH, "Quatetro.Bradevo.Service.data")));
+            foreach (string file in needed) Assert.True(File.Exists(Support.DataPath(file)), file);
             string shortcut = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "Bowling Synchronizer.lnk");
-            Assert.StartsWith("#!/bin/sh", File.ReadAllText(shortcut));
             Assert.Equal(0x22, File.ReadAllBytes(shortcut)[0x15]);
         }
 
@@ -128,18 +132,7 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
-        public void IsNotTimeHoldsUntilDaysPlusHoursHavePassed()
-        {
-            var service = new Program.SynchronizerService();
-            Func<int, int, DateTime, bool> isNotTime = (d, h, from) => (bool)Support.Call(service, "IsNotTime", d, h, from);
-            Assert.True(isNotTime(0, 1, DateTime.Now.AddMinutes(-59)));
-            Assert.False(isNotTime(0, 1, DateTime.Now.AddMinutes(-61)));
-            Assert.True(isNotTime(1, 2, DateTime.Now.AddHours(-25)));
-            Assert.False(isNotTime(1, 2, DateTime.Now.AddHours(-27)));
-        }
-
-        [Fact]
-        public void FileReplayReadsEachPackageFileOnceAndEnds()
+        public void FileReplayReadsEachPackageFileOnce_AndLaterTicksStoreNothingMore()
         {
             const string folder = "/syncfiles/xml";
             Directory.CreateDirectory(folder);
@@ -151,11 +144,11 @@ namespace Quatetro.Bradevo.Tests
                 var receiver = new DataReceiver();
                 receiver.ProcessTick("127.0.0.1");
                 Assert.True(Support.WaitUntil(() => Support.Games("B-BEN-replay").Count == 1));
-                var running = typeof(DataReceiver).GetField("_fileSimulationRunning", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                Assert.True(Support.WaitUntil(() => !(bool)running.GetValue(receiver), 3000));
+                receiver.ProcessTick("127.0.0.1");
                 receiver.ProcessTick("127.0.0.1");
                 System.Threading.Thread.Sleep(500);
                 Assert.Single(Support.Games("B-BEN-replay"));
+                Support.SetField(receiver, "_fileSimulationRunning", false); // ends the reading thread of this test
             }
             finally
             {

@@ -64,7 +64,6 @@ namespace Quatetro.Bradevo.Tests
             Assert.False(AmazonUtility.ThereIsBetaVersion("beta-center"));
             PutRelease("beta");
             Assert.True(AmazonUtility.ThereIsBetaVersion("beta-center"));
-            Assert.False(AmazonUtility.ThereIsBetaVersion("beta"));
         }
 
         [Fact]

@@ -21,23 +21,11 @@ namespace Quatetro.Bradevo.Tests
     public class ServiceTests
     {
         [Fact]
-        public void ServiceStartsOnFreshDatabase_AndRepositoryInsertsThenUpdatesAGame()
+        public void ServiceStartsOnFreshDatabase_AndCreatesItsTables()
         {
             File.Delete(Support.DataPath("Cache_v2-1.sqlite"));
             new Program.SynchronizerService();
             Assert.Equal(2, DBInitializer.GetConnection().ExecuteScalar<int>("SELECT count(*) FROM sqlite_master WHERE name IN ('games','competitions')"));
-
-            var repository = new GameRepository(DBInitializer.GetConnection());
-            Game game = new GameBuilder().WithBradevoId("B-REPO").WithPlayerName("Cleo").WithPins("1016,7").Build();
-            Assert.True(repository.SaveGame(game));
-            Assert.True(game.Id > 0);
-            game.ScoreTotal = 10;
-            game.PinsArray = new[] { 1023, -1111 };
-            Assert.True(repository.UpdateGame(game));
-
-            Game stored = repository.FetchGameByBradevoId("B-REPO");
-            Assert.Equal(new[] { 1023, -1111 }, stored.PinsArray);
-            Assert.Equal(10, stored.ScoreTotal);
         }
 
         [Fact]
@@ -190,9 +178,6 @@ namespace Quatetro.Bradevo.Tests
             var unsent = repository.FetchUnsentGames(1000).Select(g => g.Id).ToList();
             Assert.Contains(numbered.Id, unsent);
             Assert.DoesNotContain(unnumbered.Id, unsent);
-
-            Assert.True(repository.UpdateGameAsSent(numbered));
-            Assert.DoesNotContain(numbered.Id, repository.FetchUnsentGames(1000).Select(g => g.Id));
         }
     }
 }

@@ -1,7 +1,7 @@
 /*
  * S3 stand-in for this machine: starts the s3rver package on 127.0.0.1 with the two buckets the
  * code names, and lets it accept the access key pair the code signs with (Globals.ACCESS_KEY and
- * SECRET_KEY, or S3_ACCESS_KEY / S3_SECRET_KEY), since s3rver knows only its own by default.
+ * SECRET_KEY), since s3rver knows only its own by default.
  * The AWS SDK uploads files in aws-chunked encoding, which s3rver stores as sent, so the chunk
  * framing is taken off such bodies before s3rver reads them. The code names buckets such as
  * "logs.example/<uuid>" (bucket plus folder), which the SDK sends as one path segment with %2F,
@@ -12,8 +12,7 @@ const { Transform } = require('stream');
 const S3rver = require('s3rver');
 const { DUMMY_ACCOUNT } = require('s3rver/lib/models/account');
 
-DUMMY_ACCOUNT.createKeyPair(process.env.S3_ACCESS_KEY || 'YOUR_AWS_ACCESS_KEY',
-  process.env.S3_SECRET_KEY || 'YOUR_AWS_SECRET_KEY');
+DUMMY_ACCOUNT.createKeyPair('YOUR_AWS_ACCESS_KEY', 'YOUR_AWS_SECRET_KEY');
 
 /** Passes on the data of "<hex size>;chunk-signature=...\r\n<data>\r\n" chunks. */
 function unchunk() {

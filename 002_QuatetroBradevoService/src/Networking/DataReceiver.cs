@@ -353,7 +353,6 @@ namespace Quatetro.Bradevo.Service.Networking
             {
                 Console.WriteLine("All files have been read");
                 _fileTimer?.Stop();
-                _fileSimulationRunning = false;
             }
         }
 
