@@ -30,6 +30,7 @@ namespace Quatetro.Bradevo.Tests
 
         public static void SetConfig(string key, string value)
         {
+            DataPath(); // the folder, which a fresh machine lacks
             if (value == null) File.Delete(DataPath(key)); else LocalConfigManager.setRegistry(key, value);
         }
 
@@ -58,6 +59,9 @@ namespace Quatetro.Bradevo.Tests
             try { return method.Invoke(target is Type ? null : target, args); }
             catch (TargetInvocationException e) { throw e.InnerException; }
         }
+
+        public static object Field(object target, string name) =>
+            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
         public static void SetField(object target, string name, object value) =>
             target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
