@@ -84,7 +84,7 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
-        public void HousekeepingFetchesTheSyslogLevel_AndAnUnknownLevelChangesNothing()
+        public void HousekeepingFetchesTheSyslogLevel_AnUnknownLevelChangesNothing_AndAnErrorAnswerGivesInfo()
         {
             Support.SetConfig("uuid", "test-uuid");
             var service = new Program.SynchronizerService();
@@ -98,9 +98,26 @@ namespace Quatetro.Bradevo.Tests
                 api.Answer = "{\"logLevel\":\"Verbose\"}";
                 Support.Call(service, "CheckSysLogLevel");
                 Assert.True(Logger.isLoggingActive());
+
+                api.Status = 500;
+                api.Answer = "";
+                Support.Call(service, "CheckSysLogLevel");
+                Assert.False(Logger.isLoggingActive());
             }
-            Logger.SetSyslogLevel("Info");
-            Assert.False(Logger.isLoggingActive());
+        }
+
+        [Fact]
+        public void FileLoggingStopsOnceItsRuleIsRemoved()
+        {
+            var target = (NLog.Targets.FileTarget)NLog.LogManager.Configuration.FindTargetByName("f");
+            string file = target.FileName.Render(new NLog.LogEventInfo(NLog.LogLevel.Info, "", ""));
+            Logger.SetFileLoggingRules(true);
+            Logger.Default.Info("file on " + Support.Run);
+            Logger.SetFileLoggingRules(false);
+            Logger.Default.Info("file off " + Support.Run);
+            string text = System.IO.File.ReadAllText(file);
+            Assert.Contains("file on " + Support.Run, text);
+            Assert.DoesNotContain("file off " + Support.Run, text);
         }
     }
 }

@@ -68,12 +68,13 @@ namespace Quatetro.Bradevo.Tests
                     Assert.Contains("<NotificationClientType>Quatetro</NotificationClientType>", ReadPackage(scoring.GetStream()));
                     string archive = Support.DataPath(@"Logs\packages");
                     int archived = Directory.Exists(archive) ? Directory.GetFiles(archive, "*.xml").Length : 0;
-                    foreach (string file in new[] { "01-lane-issued.xml", "02-balls-thrown.xml" })
-                    {
-                        byte[] data = Encoding.UTF8.GetBytes(Support.Sample(file, "tcp"));
-                        scoring.GetStream().Write(data, 0, data.Length);
-                        System.Threading.Thread.Sleep(500);
-                    }
+                    byte[] issued = Encoding.UTF8.GetBytes(Support.Sample("01-lane-issued.xml", "tcp"));
+                    scoring.GetStream().Write(issued, 0, issued.Length - 6); // the end tag comes in two reads
+                    System.Threading.Thread.Sleep(300);
+                    scoring.GetStream().Write(issued, issued.Length - 6, 6);
+                    Assert.True(Support.WaitUntil(() => Support.Games("B-ANA-tcp").Any()));
+                    byte[] balls = Encoding.UTF8.GetBytes(Support.Sample("02-balls-thrown.xml", "tcp"));
+                    scoring.GetStream().Write(balls, 0, balls.Length);
                     Assert.True(Support.WaitUntil(() => Support.Games("B-BEN-tcp").Any(g => g.PinsArray.Length > 0)));
                     Assert.True(Support.WaitUntil(() => Directory.GetFiles(archive, "*.xml").Length >= archived + 2));
                     accepted = listener.AcceptTcpClientAsync();

@@ -95,10 +95,11 @@ namespace Quatetro.Bradevo.Common.Utils
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
                     _client.CancelPendingRequests();
+                    return "Info";
                 }
 
-                // A non-OK reply is still parsed. Only HttpRequestException falls back to "Info",
-                // so a parse failure reaches the caller.
+                // Only an OK reply is parsed; a non-OK reply falls back to "Info" as a failed
+                // request does.
                 return JsonConvert.DeserializeObject<SyslogResponse>(await response.Content.ReadAsStringAsync()).logLevel;
             }
             catch (HttpRequestException httpMsg)

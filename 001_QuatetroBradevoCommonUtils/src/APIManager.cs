@@ -85,6 +85,7 @@ namespace Quatetro.Bradevo.Common.Utils
                 if (!success)
                 {
                     _client.CancelPendingRequests();
+                    return "Info";
                 }
                 string result = await response.Content.ReadAsStringAsync();
                 SyslogResponse data = JsonConvert.DeserializeObject<SyslogResponse>(result);

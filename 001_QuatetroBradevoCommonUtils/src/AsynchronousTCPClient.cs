@@ -235,15 +235,23 @@ namespace Quatetro.Bradevo.Common.Utils
 
                     Logger.Trace("DATA RECEIVED: " + dataReceived);
 
-                    m_connectionInfo.Socket.BeginReceive(m_connectionInfo.Data, 0, m_connectionInfo.Data.Length, SocketFlags.None, ReceiveCallback, m_connectionInfo);
+                    // Queued before the next receive and under the lock, so a following callback
+                    // neither overtakes this chunk nor uses the queue at the same time.
+                    lock (m_dataReceivedQueue)
+                    {
+                        m_dataReceivedQueue.Enqueue(dataReceived);
 
-                    m_dataReceivedQueue.Enqueue(dataReceived);
+                        m_connectionInfo.Socket.BeginReceive(m_connectionInfo.Data, 0, m_connectionInfo.Data.Length, SocketFlags.None, ReceiveCallback, m_connectionInfo);
 
-                    int index = dataReceived.IndexOf("</SNSPackage>", StringComparison.Ordinal);
-                    int length = dataReceived.Length;
-                    if (index < length - 20 || index > length - 10) return;
+                        // The end tag is looked for in all queued text, so a tag split across
+                        // chunks is found; up to 7 characters may follow it.
+                        string queued = string.Concat(m_dataReceivedQueue);
+                        int index = queued.LastIndexOf(m_packageEndTag, StringComparison.Ordinal);
+                        int length = queued.Length;
+                        if (index < 0 || index < length - m_packageEndTag.Length - 7) return;
 
-                    ProcessReceivedData();
+                        ProcessReceivedData();
+                    }
                 }
             }
             catch (SocketException socketException)

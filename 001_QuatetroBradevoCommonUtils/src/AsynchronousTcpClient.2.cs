@@ -9,7 +9,7 @@ namespace Quatetro.Bradevo.Common.Utils
 {
   /// <summary>
   /// Receives scoring text in chunks over one TCP connection. It queues the chunks and raises
-  /// DataReceived with all of them joined once a chunk ends just after "&lt;/SNSPackage&gt;".
+  /// DataReceived with all of them joined once the queued text ends just after the package end tag.
   /// </summary>
   public class AsynchronousTCPClient
   {
@@ -197,7 +197,8 @@ namespace Quatetro.Bradevo.Common.Utils
 
     void ReconnectConnection()
     {
-      m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
+      // A socket reset by the peer is no longer connected and cannot be shut down.
+      if (m_connectionInfo.Socket.Connected) m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
       m_connectionInfo.Socket.Close();
       // This class does not reconnect itself. The handler of ConnectionClosed decides whether to
       // call Connect again.
@@ -237,20 +238,24 @@ namespace Quatetro.Bradevo.Common.Utils
 
           Logger.Trace("DATA RECEIVED: " + dataReceived);
 
-          // The next receive is posted before this chunk is queued and checked.
-          m_connectionInfo.Socket.BeginReceive(m_connectionInfo.Data, 0, m_connectionInfo.Data.Length, SocketFlags.None, ReceiveCallback, m_connectionInfo);
-          m_dataReceivedQueue.Enqueue(dataReceived);
-
-          // Processing happens only if the tag starts 10 to 20 characters before the chunk end.
-          // For a 500-character chunk the tag must start at 480–490. The tag is 13 characters
-          // long, so in practice this means 0–7 characters follow it. A missing tag (-1) never
-          // matches.
-          int logEndPosition = dataReceived.IndexOf("</SNSPackage>", StringComparison.Ordinal);
-          int endPackageDetermination = dataReceived.Length;
-
-          if (logEndPosition >= endPackageDetermination - 20 && logEndPosition <= endPackageDetermination - 10)
+          // This chunk is queued before the next receive is posted, and under the lock, so the
+          // next callback neither overtakes it nor uses the queue at the same time.
+          lock (m_dataReceivedQueue)
           {
-            ProcessReceivedData();
+            m_dataReceivedQueue.Enqueue(dataReceived);
+            m_connectionInfo.Socket.BeginReceive(m_connectionInfo.Data, 0, m_connectionInfo.Data.Length, SocketFlags.None, ReceiveCallback, m_connectionInfo);
+
+            // Processing happens only if the end tag, looked for in all queued text so that a tag
+            // split across chunks is found, is followed by 0–7 characters. A missing tag (-1)
+            // never matches.
+            string queued = string.Concat(m_dataReceivedQueue);
+            int logEndPosition = queued.LastIndexOf(m_packageEndTag, StringComparison.Ordinal);
+            int endPackageDetermination = queued.Length;
+
+            if (logEndPosition >= 0 && logEndPosition >= endPackageDetermination - m_packageEndTag.Length - 7)
+            {
+              ProcessReceivedData();
+            }
           }
         }
         else

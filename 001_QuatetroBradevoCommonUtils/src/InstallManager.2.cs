@@ -199,8 +199,8 @@ namespace Quatetro.Bradevo.Common.Utils
                         try
                         {
                             ctl.Start();
-                            // Waits with no time limit until the service reports Running.
-                            ctl.WaitForStatus(ServiceControllerStatus.Running);
+                            // Waits up to the timeout for the service to report Running.
+                            ctl.WaitForStatus(ServiceControllerStatus.Running, timeout);
                             Logger.Info("Service started on " + Environment.MachineName);
                         }
                         catch (Exception e)

@@ -71,6 +71,7 @@ namespace Quatetro.Bradevo.Common.Utils
                 {
                     // Assumes index 2 holds the rule added above.
                     rules.RemoveAt(2); // f
+                    LogManager.ReconfigExistingLoggers();
                 }
             }
         }

@@ -63,6 +63,7 @@ namespace Quatetro.Bradevo.Common.Utils
                 if(rules.Count>2)
                 {
                     rules.RemoveAt(2);
+                    LogManager.ReconfigExistingLoggers();
                 }
 
             }
