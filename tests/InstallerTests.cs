@@ -93,7 +93,7 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
-        public void HousekeepingArchivesPackagesDaily()
+        public void HousekeepingArchivesPackagesDaily_AndAFailedArchiveKeepsTheFiles()
         {
             var service = new Program.SynchronizerService();
             string packages = Support.DataPath(@"Logs\packages");
@@ -111,6 +111,12 @@ namespace Quatetro.Bradevo.Tests
             Assert.False(File.Exists(xml));
             using (var archive = ZipFile.OpenRead(zip))
                 Assert.Contains(archive.Entries, e => e.Name == "package-test.xml");
+
+            File.WriteAllText(xml, "<SNSPackage />");
+            Support.SetField(service, "_lastPackagesCompressTime", DateTime.Now.AddDays(-1));
+            Support.Call(service, "CompressPackagesAndDelete"); // today's zip exists: logged, the file stays
+            Assert.True(File.Exists(xml));
+            File.Delete(xml);
         }
 
         [Fact]
@@ -132,7 +138,7 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
-        public void FileReplayReadsEachPackageFileOnce_AndLaterTicksStoreNothingMore()
+        public void FileReplayReadsEachPackageFileOnceAndEnds_AndLaterTicksStoreNothingMore()
         {
             const string folder = "/syncfiles/xml";
             Directory.CreateDirectory(folder);
@@ -144,11 +150,13 @@ namespace Quatetro.Bradevo.Tests
                 var receiver = new DataReceiver();
                 receiver.ProcessTick("127.0.0.1");
                 Assert.True(Support.WaitUntil(() => Support.Games("B-BEN-replay").Count == 1));
+                Assert.True(Support.WaitUntil(() => !(bool)Support.Field(receiver, "_fileSimulationRunning")));
+                object posting = Support.Field(Support.Field(receiver, "_dataProcessor"), "_dequeueThread");
                 receiver.ProcessTick("127.0.0.1");
                 receiver.ProcessTick("127.0.0.1");
                 System.Threading.Thread.Sleep(500);
                 Assert.Single(Support.Games("B-BEN-replay"));
-                Support.SetField(receiver, "_fileSimulationRunning", false); // ends the reading thread of this test
+                Assert.Same(posting, Support.Field(Support.Field(receiver, "_dataProcessor"), "_dequeueThread")); // one posting loop
             }
             finally
             {

@@ -146,7 +146,7 @@ namespace Quatetro.Bradevo.Tests
         }
 
         [Fact]
-        public void LaneManagerNumbersPlayers_OnlyOnceALaneIsIssuedOrAHigherFrameArrives()
+        public void LaneManagerNumbersPlayers_OnlyOnceALaneIsIssuedOrAHigherFrameArrives_AndTeamManagerGivesNoIdWithoutATeam()
         {
             var lanes = new LaneManager();
             lanes.CreateOrResetLane(1);
@@ -159,6 +159,8 @@ namespace Quatetro.Bradevo.Tests
             Assert.Equal(-1, lanes.CreateLastPlayerNumber(2, 3));
             Assert.Equal(1, lanes.CreateLastPlayerNumber(2, 4));
             Assert.Equal(2, lanes.CreateLastPlayerNumber(2));
+
+            Assert.Null(new TeamManager().CreateLastPlayerId(null));
         }
 
         [Fact]

@@ -93,6 +93,8 @@ namespace Quatetro.Bradevo.Service
 
             public bool Start(HostControl hostControl)
             {
+                // Set here rather than in DoSync, so a Stop that comes before the task runs holds.
+                _condition = true;
                 _syncTask.Start();
                 return true;
             }
@@ -110,7 +112,6 @@ namespace Quatetro.Bradevo.Service
                 // Reset here so the first pass logs the version and housekeeping first runs on the
                 // 21st pass, roughly 100 seconds in.
                 _updateCount = 0;
-                _condition = true;
                 GetCurrentConfig();
                 while (_condition)
                 {
@@ -146,7 +147,7 @@ namespace Quatetro.Bradevo.Service
                             {
                                 // The installer gets the running version so it can compare it with
                                 // what is available.
-                                Process.Start(userPathInstaller, "update " + version);
+                                Process.Start(userPathInstaller, "update " + version)?.Dispose();
                             }
                             else
                             {

@@ -111,6 +111,8 @@ namespace Quatetro.Bradevo.Service
 
             public bool Start(HostControl hostControl)
             {
+                // Set here rather than in DoSync, so a Stop that comes before the task runs holds.
+                _condition = true;
                 _syncTask.Start();
                 return true;
             }
@@ -128,7 +130,6 @@ namespace Quatetro.Bradevo.Service
                 // Reset at the start of each run, so the version is logged on the first pass and
                 // housekeeping first runs on the twenty-first pass.
                 _updateCount = 0;
-                _condition = true;
 
                 //Start:Check the config
                 GetCurrentConfig();
@@ -179,7 +180,7 @@ namespace Quatetro.Bradevo.Service
                                            "\\Quatetro\\Quatetro.Bradevo.Installer.exe";
                             if (File.Exists(execName))
                             {
-                                Process.Start(execName, "update " + currentVersion);
+                                Process.Start(execName, "update " + currentVersion)?.Dispose();
                             }
                             else
                             {
@@ -444,31 +445,40 @@ namespace Quatetro.Bradevo.Service
                     return;
                 _lastPackagesCompressTime = DateTime.Now;
 
-                string packagesFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Quatetro\\Logs\\packages\\";
-                // Returns the folder whether or not it already existed.
-                DirectoryInfo packageDir = Directory.CreateDirectory(packagesFolder);
-                string zipName = $"{DateTime.Now:yy-MM-dd}.zip";
-                string zipPath = packagesFolder + zipName;
-
-                // Takes only XML files directly in the folder; the pattern leaves out the zip
-                // files written here.
-                FileInfo[] packageFiles = packageDir.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
-                // The archive is written and closed before any file is deleted, so a failure while
-                // zipping leaves the XML files in place.
-                using (ZipArchive archiveFile = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+                // Runs on its own thread, so a failure is logged here rather than ending the
+                // process.
+                try
                 {
+                    string packagesFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "\\Quatetro\\Logs\\packages\\";
+                    // Returns the folder whether or not it already existed.
+                    DirectoryInfo packageDir = Directory.CreateDirectory(packagesFolder);
+                    string zipName = $"{DateTime.Now:yy-MM-dd}.zip";
+                    string zipPath = packagesFolder + zipName;
+
+                    // Takes only XML files directly in the folder; the pattern leaves out the zip
+                    // files written here.
+                    FileInfo[] packageFiles = packageDir.GetFiles("*.xml", SearchOption.TopDirectoryOnly);
+                    // The archive is written and closed before any file is deleted, so a failure while
+                    // zipping leaves the XML files in place.
+                    using (ZipArchive archiveFile = ZipFile.Open(zipPath, ZipArchiveMode.Create))
+                    {
+                        foreach (FileInfo file in packageFiles)
+                        {
+                            archiveFile.CreateEntryFromFile(file.FullName, Path.GetFileName(file.FullName));
+                        }
+                    }
+
                     foreach (FileInfo file in packageFiles)
                     {
-                        archiveFile.CreateEntryFromFile(file.FullName, Path.GetFileName(file.FullName));
+                        // Clearing the attributes first allows read-only files to be deleted, since
+                        // File.Delete refuses read-only files.
+                        File.SetAttributes(file.FullName, FileAttributes.Normal);
+                        File.Delete(file.FullName);
                     }
                 }
-
-                foreach (FileInfo file in packageFiles)
+                catch (Exception e)
                 {
-                    // Clearing the attributes first allows read-only files to be deleted, since
-                    // File.Delete refuses read-only files.
-                    File.SetAttributes(file.FullName, FileAttributes.Normal);
-                    File.Delete(file.FullName);
+                    Logger.Error("The compression of packages has failed. " + e.Message);
                 }
             }
         }

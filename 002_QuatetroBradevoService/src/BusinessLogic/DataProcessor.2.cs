@@ -202,6 +202,8 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 
     public void BeginRequestDequeue()
     {
+      // A loop that is still running is kept, so a later call starts no second one.
+      if (_dequeueRunning) return;
       // Set before the thread starts so the loop runs at least once.
       _dequeueRunning = true;
       _dequeueThread = new Thread(() =>
@@ -221,7 +223,7 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
           // service is called.
           Thread.Sleep(2500);
         }
-      });
+      }) { IsBackground = true }; // does not keep the process alive after the service stops
 
       _dequeueThread.Start();
     }

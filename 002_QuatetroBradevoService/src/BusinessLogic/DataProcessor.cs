@@ -235,6 +235,8 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 
 		public void BeginRequestDequeue()
 		{
+			// A loop that is still running is kept, so a later call starts no second one.
+			if (_dequeueRunning) return;
 			_dequeueRunning = true;
 
 			_dequeueThread = new Thread(() => {
@@ -254,7 +256,7 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 					// apart.
 					Thread.Sleep(2500); // 2.5s delay
 				}
-			});
+			}) { IsBackground = true }; // does not keep the process alive after the service stops
 			
 			_dequeueThread.Start();
 		}

@@ -103,11 +103,11 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
         public void UpdateGameName(string bradevoId, int laneLaneNumber, SNSDataTeam ballThrownTeamData, SNSDataScoresheet scoreData)
         {
             var game = LoadGameByBradevoId(bradevoId);
-            // Throws when no game exists for the id; the name change is made on the loaded object
-            // only and is not saved here.
+            // Throws when no game exists for the id; a missing team name is set and saved.
             if (string.IsNullOrEmpty(game.TeamName))
             {
                 game.TeamName = ballThrownTeamData.TeamName ?? "";
+                _gameRepository.UpdateGame(game);
             }
         }
 
@@ -275,9 +275,8 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
                 }
 
                 var dateDiff = DateTime.Now.Subtract(game.Modified);
-                // TimeSpan.Hours is only the hours part, so a game modified a day and a few
-                // minutes ago gives 0 here and is not treated as completed.
-                if (dateDiff.Hours > 0 &&
+                // A game last modified an hour or more ago with the tenth frame begun is completed.
+                if (dateDiff.TotalHours >= 1 &&
                     game.PinsArray.Length > 18)
                 {
                     game = new GameCompleted(game);

@@ -379,11 +379,11 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
                     currentGame.GameNumber = 1;
 
                 //Game is completed or lost
-                if (DateTime.Now.Subtract(currentGame.Modified).Hours > 0)
+                if (DateTime.Now.Subtract(currentGame.Modified).TotalHours >= 1)
                 {
-                    // This applies only to games whose time since Modified has a nonzero Hours
-                    // part. More than 18 entries means the tenth frame has begun, since frames one
-                    // to nine fill exactly 18 slots.
+                    // This applies only to games last modified an hour or more ago. More than 18
+                    // entries means the tenth frame has begun, since frames one to nine fill
+                    // exactly 18 slots.
                     if (currentGame.PinsArray.Length > 18)
                     {
                         // The wrapper replaces the entry in the returned list, not the fetched

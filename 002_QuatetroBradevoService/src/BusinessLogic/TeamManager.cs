@@ -16,7 +16,7 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 
         public Team GetTeam(string teamId)
         {
-            return _teams.ContainsKey(teamId) ? _teams[teamId] : null;
+            return teamId != null && _teams.ContainsKey(teamId) ? _teams[teamId] : null;
         }
 
         public void CreateTeamIfDoesntExists(SNSDataTeam team)

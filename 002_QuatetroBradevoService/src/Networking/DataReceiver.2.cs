@@ -4,6 +4,7 @@ using Quatetro.Bradevo.Service.Packages;
 using Quatetro.Bradevo.Service.Packages.SNSStructure;
 using NLog;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
@@ -21,6 +22,7 @@ namespace Quatetro.Bradevo.Service.Networking
     {
         private static readonly ILogger Logger = Common.Utils.Logger.Default;
         private long _receivedPackageCounter;
+        private long _archivedPackageCounter;
         private string[] _xmlFilePaths;
         private int _xmlFileCounter;
         private readonly bool _mIsRunning;
@@ -30,33 +32,34 @@ namespace Quatetro.Bradevo.Service.Networking
 
         private const string PackageEndTag = "</SNSPackage>";
         private readonly ManualResetEvent _mDataReceivedEvent;
-        private readonly Queue<string> _mItemsToProcess;
+        private readonly ConcurrentQueue<string> _mItemsToProcess;
         private readonly DataProcessor _dataProcessor;
 
         private AsynchronousTCPClient _mTcpClient;
         private System.Timers.Timer _fileTimer;
 
         /// <summary>
-        /// Starts two threads here: one parses queued data while _mIsRunning, which is set only
-        /// here, and one deletes old logs every hour.
+        /// Starts two background threads here, so they do not keep the process alive: one parses
+        /// queued data while _mIsRunning, which is set only here, and one deletes old logs every
+        /// hour.
         /// </summary>
         public DataReceiver()
         {
             _mIsRunning = true;
             _runFileSimulation = Globals.ENABLE_RUN_FILE_SIMULATION;
             _mDataReceivedEvent = new ManualResetEvent(false);
-            _mItemsToProcess = new Queue<string>();
+            _mItemsToProcess = new ConcurrentQueue<string>();
 
             LaneManager laneManager = new LaneManager();
             TeamManager teamManager = new TeamManager();
             GameManager gameManager = new GameManager(laneManager, teamManager);
             _dataProcessor = new DataProcessor(laneManager, teamManager, gameManager);
 
-            Thread dataReceivedThread = new Thread(ParseDataReceived);
+            Thread dataReceivedThread = new Thread(ParseDataReceived) { IsBackground = true };
             dataReceivedThread.Start();
 
             // Start cleanup thread — runs every hour and deletes logs older than 7 days
-            Thread logCleanupThread = new Thread(DeleteOldLogs);
+            Thread logCleanupThread = new Thread(DeleteOldLogs) { IsBackground = true };
             logCleanupThread.Start();
         }
 
@@ -200,9 +203,8 @@ namespace Quatetro.Bradevo.Service.Networking
             {
                 try
                 {
-                    while (_mItemsToProcess.Count > 0)
+                    while (_mItemsToProcess.TryDequeue(out string dequeued))
                     {
-                        string dequeued = _mItemsToProcess.Dequeue();
                         if (dequeued == null) return;
 
                         // One received chunk may hold several packages; splitting on the XML
@@ -241,8 +243,9 @@ namespace Quatetro.Bradevo.Service.Networking
                                     }
 
                                     // The millisecond part keeps names distinct for packages
-                                    // written in the same second; hh is a 12-hour clock.
-                                    string filename = savePath + "package-" + DateTime.Now.ToString("yyyy-M-d--hh-mm-ss-fff") + ".xml";
+                                    // written in the same second, and the archive counter for
+                                    // those written in the same millisecond; hh is a 12-hour clock.
+                                    string filename = savePath + "package-" + DateTime.Now.ToString("yyyy-M-d--hh-mm-ss-fff") + "-" + (++_archivedPackageCounter) + ".xml";
                                     File.WriteAllText(filename, packageString);
 
                                     SetStatus("Writing package " + filename);
@@ -322,8 +325,8 @@ namespace Quatetro.Bradevo.Service.Networking
         }
 
         /// <summary>
-        /// Reads one file every 100 ms while the simulation flag stays set; ReadFilePackage reads
-        /// nothing more once all files are used.
+        /// Reads one file every 100 ms while the simulation flag stays set; ReadFilePackage clears
+        /// it once all files are used.
         /// </summary>
         private void CheckFiles()
         {
@@ -376,6 +379,7 @@ namespace Quatetro.Bradevo.Service.Networking
             {
                 Console.WriteLine("All files have been read");
                 _fileTimer?.Stop();
+                _fileSimulationRunning = false;
             }
         }
 

@@ -6,6 +6,7 @@
  * started in the constructor splits, parses, timestamps, forwards and archives it.
  */
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -31,7 +32,7 @@ namespace Quatetro.Bradevo.Service.Networking
         /// Filled by DataReceivedHandler and emptied by the worker thread; the reset event above
         /// wakes the worker when text arrives.
         /// </summary>
-        private readonly Queue<String> _mItemsToProcess;
+        private readonly ConcurrentQueue<String> _mItemsToProcess;
 
         // Receiver //
         private string _hostTextFieldText;
@@ -51,6 +52,7 @@ namespace Quatetro.Bradevo.Service.Networking
         private int _xmlFileCounter;
 
         private long _receivedPackageCounter = 0;
+        private long _archivedPackageCounter = 0;
 
         /// <summary>
         /// _runFileSimulation picks the mode for each tick; _fileSimulationRunning stops a second
@@ -75,7 +77,7 @@ namespace Quatetro.Bradevo.Service.Networking
             _runFileSimulation = Globals.ENABLE_RUN_FILE_SIMULATION;
 
             _mDataReceivedEvent = new System.Threading.ManualResetEvent(false);
-            _mItemsToProcess = new Queue<string>();
+            _mItemsToProcess = new ConcurrentQueue<string>();
 
             // The same lane and team managers go to both GameManager and DataProcessor, so both
             // work on one shared state.
@@ -85,7 +87,9 @@ namespace Quatetro.Bradevo.Service.Networking
 
             _dataProcessor = new DataProcessor(laneManager, teamManager, gameManager);
 
-            System.Threading.Thread workerParseThread = new System.Threading.Thread(ParseDataReceived);
+            // A background thread, so its endless loop does not keep the process alive after the
+            // service stops.
+            System.Threading.Thread workerParseThread = new System.Threading.Thread(ParseDataReceived) { IsBackground = true };
             workerParseThread.Start();
         }
 
@@ -227,9 +231,8 @@ namespace Quatetro.Bradevo.Service.Networking
             {
                 try
                 {
-                    while (_mItemsToProcess.Count > 0)
+                    while (_mItemsToProcess.TryDequeue(out string currentPackage))
                     {
-                        string currentPackage = _mItemsToProcess.Dequeue();
                         // A null entry returns from the method, ending the worker loop and its
                         // thread.
                         if (currentPackage == null)
@@ -270,7 +273,8 @@ namespace Quatetro.Bradevo.Service.Networking
                                     if (!Directory.Exists(PackagePath))
                                         Directory.CreateDirectory(PackagePath);
 
-                                    string filePath = PackagePath + "package-" + DateTime.Now.ToString("yyyy-M-d--hh-mm-ss-fff") + ".xml";
+                                    // The archive counter keeps apart packages written in the same millisecond.
+                                    string filePath = PackagePath + "package-" + DateTime.Now.ToString("yyyy-M-d--hh-mm-ss-fff") + "-" + (++_archivedPackageCounter) + ".xml";
                                     File.WriteAllText(filePath, "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + package);
                                     SetStatus("Writing package " + filePath);
                                 }
@@ -353,6 +357,8 @@ namespace Quatetro.Bradevo.Service.Networking
             {
                 Console.WriteLine("All files have been read");
                 _fileTimer?.Stop();
+                // Ends the reading loop, so a later tick can start a new replay.
+                _fileSimulationRunning = false;
             }
         }
 
