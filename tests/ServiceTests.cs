@@ -81,7 +81,7 @@ namespace Quatetro.Bradevo.Tests
                 }
                 using (TcpClient again = accepted.Result)
                     Assert.Contains("SNSLoginRequest", ReadPackage(again.GetStream()));
-                ((DataProcessor)typeof(DataReceiver).GetField("_dataProcessor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(receiver)).EndRequestDequeue();
+                ((DataProcessor)Support.Field(receiver, "_dataProcessor")).EndRequestDequeue();
             }
             finally
             {
