@@ -75,14 +75,16 @@ namespace Quatetro.Bradevo.Common.Utils
                     Key = "Beta.txt",
                 };
 
-                GetObjectResponse response = client.GetObject(request);
-                StreamReader reader = new StreamReader(response.ResponseStream);
-
-                var responseBody = reader.ReadToEnd();
+                string responseBody;
+                using (GetObjectResponse response = client.GetObject(request))
+                using (StreamReader reader = new StreamReader(response.ResponseStream))
+                {
+                    responseBody = reader.ReadToEnd();
+                }
 
                 if (responseBody != null)
                 {
-                    var customers = responseBody.Split(' ');
+                    var customers = responseBody.Split(new[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                     if(customers.Length > 0)
                     {
                         foreach (var item in customers)

@@ -110,7 +110,7 @@ namespace Quatetro.Bradevo.Common.Utils
                 {
                     try
                     {
-                        m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
+                        if (m_connectionInfo.Socket.Connected) m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
                         m_connectionInfo.Socket.Close();
                     }
                     catch

@@ -118,13 +118,13 @@ namespace Quatetro.Bradevo.Common.Utils
                   return false;
               }
 
-              // The old socket is closed before it is replaced. Errors from an already dropped
-              // socket are ignored.
+              // The old socket is closed before it is replaced; one that never connected or was
+              // dropped is closed without a shutdown.
               if (m_connectionInfo.Socket != null)
               {
                   try
                   {
-                      m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
+                      if (m_connectionInfo.Socket.Connected) m_connectionInfo.Socket.Shutdown(SocketShutdown.Both);
                       m_connectionInfo.Socket.Close();
                   }
                   catch

@@ -225,7 +225,7 @@ namespace Quatetro.Bradevo.Common.Utils
 
                         // Unlike StartProcess, failures here are not caught and reach the caller.
                         ctl.Stop();
-                        ctl.WaitForStatus(ServiceControllerStatus.Stopped);
+                        ctl.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
                         Logger.Info("Service stopped on " + Environment.MachineName);
                     }
                 }

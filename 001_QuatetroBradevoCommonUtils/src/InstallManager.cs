@@ -190,8 +190,10 @@ namespace Quatetro.Bradevo.Common.Utils
                 {
                     if (serviceController.Status == ServiceControllerStatus.Running)
                     {
+                        TimeSpan timeout = TimeSpan.FromMilliseconds(Globals.SERVICE_CONTROL_TIMEOUT);
+
                         serviceController.Stop();
-                        serviceController.WaitForStatus(ServiceControllerStatus.Stopped);
+                        serviceController.WaitForStatus(ServiceControllerStatus.Stopped, timeout);
 
                         Logger.Info("Service stopped on " + Environment.MachineName);
                     }

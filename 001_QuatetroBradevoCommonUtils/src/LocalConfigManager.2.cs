@@ -65,10 +65,10 @@ namespace Quatetro.Bradevo.Common.Utils
                 }
 
                 //create a file and fill key value.
-                StreamWriter sw = File.CreateText(path);
-                sw.Write(value);
-                // Close is skipped if Write throws.
-                sw.Close();
+                using (StreamWriter sw = File.CreateText(path))
+                {
+                    sw.Write(value);
+                }
             }
             catch (Exception e)
             {

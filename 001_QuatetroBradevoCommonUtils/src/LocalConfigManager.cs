@@ -39,9 +39,10 @@ namespace Quatetro.Bradevo.Common.Utils
                 // The old file is removed first so the new value fully replaces it; errors go to
                 // the console, not the log.
                 if (System.IO.File.Exists(filepath)) System.IO.File.Delete(filepath);
-                StreamWriter wr = File.CreateText(filepath);
-                 wr.Write(value);
-                wr.Close();
+                using (StreamWriter wr = File.CreateText(filepath))
+                {
+                    wr.Write(value);
+                }
                 return;
             }
             catch (Exception e)
