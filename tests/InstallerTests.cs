@@ -46,7 +46,7 @@ namespace Quatetro.Bradevo.Tests
             InstallerIn(root);
             Assert.False(Directory.Exists(Globals.SERVICE_PATH)); // no .data file, nothing installed
 
-            foreach (string file in Directory.GetFiles(Path.Combine(Support.RepoRoot, "003_IWshRuntimeLibrary", "bin", "Debug")).Where(f => !f.EndsWith(".data")))
+            foreach (string file in Directory.GetFiles(Path.Combine(Support.RepoRoot, "Quatetro.Bradevo.Installer", "bin", "Debug")).Where(f => !f.EndsWith(".data")))
                 File.Copy(file, Path.Combine(root, Path.GetFileName(file)));
             string[] needed = { "Quatetro.Bradevo.Common.dll", "DotNetZip.dll", "Quatetro.Bradevo.Installer.exe.config" };
             foreach (string file in needed) File.Delete(Support.DataPath(file));
