@@ -80,7 +80,7 @@ namespace Quatetro.Bradevo.Service
             APIManager _apiManager = new APIManager();
 
 
-            private Boolean _condition = true;
+            private Boolean _isRunning = true;
 
             public SynchronizerService()
             {
@@ -94,7 +94,7 @@ namespace Quatetro.Bradevo.Service
             public bool Start(HostControl hostControl)
             {
                 // Set here rather than in DoSync, so a Stop that comes before the task runs holds.
-                _condition = true;
+                _isRunning = true;
                 _syncTask.Start();
                 return true;
             }
@@ -103,7 +103,7 @@ namespace Quatetro.Bradevo.Service
             {
                 // Only flags the loop; the current pass finishes, so stopping can take up to one
                 // sleep plus one tick.
-                _condition = false;
+                _isRunning = false;
                 return true;
             }
 
@@ -113,7 +113,7 @@ namespace Quatetro.Bradevo.Service
                 // 21st pass, roughly 100 seconds in.
                 _updateCount = 0;
                 GetCurrentConfig();
-                while (_condition)
+                while (_isRunning)
                 {
                     var version = AssemblyManager.GetVersionFromAssemblyLocation();
                     // With the counter running 0 to 20, the version is logged on counts 0, 5, 10,

@@ -91,7 +91,7 @@ namespace Quatetro.Bradevo.Service
             /// <summary>
             /// Loop flag that DoSync checks before each pass and Stop clears.
             /// </summary>
-            private bool _condition = true;
+            private bool _isRunning = true;
             /// <summary>
             /// Counts loop passes and decides both when the version is logged and when housekeeping
             /// runs.
@@ -112,7 +112,7 @@ namespace Quatetro.Bradevo.Service
             public bool Start(HostControl hostControl)
             {
                 // Set here rather than in DoSync, so a Stop that comes before the task runs holds.
-                _condition = true;
+                _isRunning = true;
                 _syncTask.Start();
                 return true;
             }
@@ -121,7 +121,7 @@ namespace Quatetro.Bradevo.Service
             {
                 // Only asks the loop to end. DoSync finishes its current pass and sleep before the
                 // task completes, while this method returns at once.
-                _condition = false;
+                _isRunning = false;
                 return true;
             }
 
@@ -135,7 +135,7 @@ namespace Quatetro.Bradevo.Service
                 GetCurrentConfig();
                 //End:Check the config
 
-                while (_condition)
+                while (_isRunning)
                 {
                     //Start:Check the updater
 
@@ -303,13 +303,11 @@ namespace Quatetro.Bradevo.Service
                     }
                     // The hour starts again even when logging is off and nothing is uploaded.
                     _lastS3UpdateTime = DateTime.Now;
-                    bool isLoggingActive = Bradevo.Common.Utils.Logger.isLoggingActive();
-                    if (isLoggingActive)
+                    if (Bradevo.Common.Utils.Logger.isLoggingActive())
                     {
                         // Zipping and uploading run on a separate thread so the loop does not wait
                         // for them; CompressLogs reads _lastS3UpdateTime to name the file.
-                        Thread zipThread = new Thread(CompressLogs);
-                        zipThread.Start();
+                        new Thread(CompressLogs).Start();
                     }
 
                 }
@@ -433,8 +431,7 @@ namespace Quatetro.Bradevo.Service
             {
                 // Runs on its own thread so archiving does not block the loop. A new thread starts
                 // on every housekeeping pass, and each one returns at once until a day has passed.
-                Thread zipThread = new Thread(CompressPackagesAndDelete);
-                zipThread.Start();
+                new Thread(CompressPackagesAndDelete).Start();
             }
 
             private void CompressPackagesAndDelete()

@@ -25,30 +25,30 @@ namespace Quatetro.Bradevo.Service.Networking
         private long _archivedPackageCounter;
         private string[] _xmlFilePaths;
         private int _xmlFileCounter;
-        private readonly bool _mIsRunning;
-        private string _hostTextFieldText;
+        private readonly bool _isRunning;
+        private string _host;
         private bool _runFileSimulation;
         private bool _fileSimulationRunning;
 
         private const string PackageEndTag = "</SNSPackage>";
-        private readonly ManualResetEvent _mDataReceivedEvent;
-        private readonly ConcurrentQueue<string> _mItemsToProcess;
+        private readonly ManualResetEvent _dataReceivedEvent;
+        private readonly ConcurrentQueue<string> _itemsToProcess;
         private readonly DataProcessor _dataProcessor;
 
-        private AsynchronousTCPClient _mTcpClient;
+        private AsynchronousTCPClient _tcpClient;
         private System.Timers.Timer _fileTimer;
 
         /// <summary>
         /// Starts two background threads here, so they do not keep the process alive: one parses
-        /// queued data while _mIsRunning, which is set only here, and one deletes old logs every
+        /// queued data while _isRunning, which is set only here, and one deletes old logs every
         /// hour.
         /// </summary>
         public DataReceiver()
         {
-            _mIsRunning = true;
+            _isRunning = true;
             _runFileSimulation = Globals.ENABLE_RUN_FILE_SIMULATION;
-            _mDataReceivedEvent = new ManualResetEvent(false);
-            _mItemsToProcess = new ConcurrentQueue<string>();
+            _dataReceivedEvent = new ManualResetEvent(false);
+            _itemsToProcess = new ConcurrentQueue<string>();
 
             LaneManager laneManager = new LaneManager();
             TeamManager teamManager = new TeamManager();
@@ -67,9 +67,9 @@ namespace Quatetro.Bradevo.Service.Networking
         /// Called repeatedly with the host to connect to. In simulation mode a new replay starts
         /// only after the previous one has finished; otherwise the TCP connection is ensured.
         /// </summary>
-        public void ProcessTick(string hostTextFieldText)
+        public void ProcessTick(string host)
         {
-            _hostTextFieldText = hostTextFieldText;
+            _host = host;
 
             if (_runFileSimulation && !_fileSimulationRunning)
             {
@@ -124,22 +124,22 @@ namespace Quatetro.Bradevo.Service.Networking
         private void RunProcessService()
         {
             // Acts only when there is no live connection; ticks while connected do nothing.
-            if (_mTcpClient == null || !_mTcpClient.Connected)
+            if (_tcpClient == null || !_tcpClient.Connected)
             {
                 SetStatus("Connecting...");
 
                 // The client and its handlers are built once and reused across connect attempts;
                 // the close handler discards the client so a fresh one is built next time.
-                if (_mTcpClient == null)
+                if (_tcpClient == null)
                 {
-                    _mTcpClient = new AsynchronousTCPClient(PackageEndTag);
-                    _mTcpClient.ConnectionClosed += ConnectionClosedHandler;
-                    _mTcpClient.DataReceived += DataReceivedHandler;
+                    _tcpClient = new AsynchronousTCPClient(PackageEndTag);
+                    _tcpClient.ConnectionClosed += ConnectionClosedHandler;
+                    _tcpClient.DataReceived += DataReceivedHandler;
                 }
 
                 // The port comes from the PortNumber app setting; int.Parse throws if it is
                 // missing or not a number.
-                if (!_mTcpClient.Connect(_hostTextFieldText, int.Parse(ConfigurationManager.AppSettings["PortNumber"])))
+                if (!_tcpClient.Connect(_host, int.Parse(ConfigurationManager.AppSettings["PortNumber"])))
                 {
                     var timestamp = DateTimeOffset.Now;
                     SetStatus("Connection failed " + timestamp);
@@ -157,7 +157,7 @@ namespace Quatetro.Bradevo.Service.Networking
                     SNSPackage package = new SNSPackage();
                     package.AddPackageItems(new SNSLoginRequest { NotificationClientType = "Quatetro" });
 
-                    _mTcpClient.SendData(SNSParser.PackageToString(package));
+                    _tcpClient.SendData(SNSParser.PackageToString(package));
                     _dataProcessor.BeginRequestDequeue();
                 }
                 catch (Exception e)
@@ -172,8 +172,8 @@ namespace Quatetro.Bradevo.Service.Networking
         /// </summary>
         private void DataReceivedHandler(string data)
         {
-            _mItemsToProcess.Enqueue(data);
-            _mDataReceivedEvent.Set();
+            _itemsToProcess.Enqueue(data);
+            _dataReceivedEvent.Set();
             _receivedPackageCounter++;
 
             Logger.Info(string.Format("{0} package(s) received...", _receivedPackageCounter));
@@ -185,7 +185,7 @@ namespace Quatetro.Bradevo.Service.Networking
         /// </summary>
         private void ConnectionClosedHandler()
         {
-            _mTcpClient = null;
+            _tcpClient = null;
             _dataProcessor.EndRequestDequeue();
 
             SetStatus("Connection to Sync server closed");
@@ -199,11 +199,11 @@ namespace Quatetro.Bradevo.Service.Networking
         /// </summary>
         private void ParseDataReceived()
         {
-            while (_mIsRunning)
+            while (_isRunning)
             {
                 try
                 {
-                    while (_mItemsToProcess.TryDequeue(out string dequeued))
+                    while (_itemsToProcess.TryDequeue(out string dequeued))
                     {
                         if (dequeued == null) return;
 
@@ -265,8 +265,8 @@ namespace Quatetro.Bradevo.Service.Networking
 
                 // Reset before waiting so only data arriving after this point wakes the loop
                 // early; otherwise it rechecks every 5 seconds.
-                _mDataReceivedEvent.Reset();
-                _mDataReceivedEvent.WaitOne(5000);
+                _dataReceivedEvent.Reset();
+                _dataReceivedEvent.WaitOne(5000);
             }
         }
 

@@ -22,24 +22,24 @@ namespace Quatetro.Bradevo.Service.Networking
 {
     public class DataReceiver
     {
-        private readonly bool _mIsRunning;
+        private readonly bool _isRunning;
 
         private readonly DataProcessor _dataProcessor;
 
         // Threaded Data Handling //
-        private readonly System.Threading.ManualResetEvent _mDataReceivedEvent;
+        private readonly System.Threading.ManualResetEvent _dataReceivedEvent;
         /// <summary>
         /// Filled by DataReceivedHandler and emptied by the worker thread; the reset event above
         /// wakes the worker when text arrives.
         /// </summary>
-        private readonly ConcurrentQueue<String> _mItemsToProcess;
+        private readonly ConcurrentQueue<String> _itemsToProcess;
 
         // Receiver //
-        private string _hostTextFieldText;
+        private string _host;
         /// <summary>
         /// Set to null when the connection closes, so the next connect builds a fresh client.
         /// </summary>
-        private AsynchronousTCPClient _mTcpClient;
+        private AsynchronousTCPClient _tcpClient;
 
         // File Simulation //
         private System.Timers.Timer _fileTimer;
@@ -73,11 +73,11 @@ namespace Quatetro.Bradevo.Service.Networking
         public DataReceiver()
         {
             // Must be true before the worker thread below starts, or its loop would exit at once.
-            _mIsRunning = true;
+            _isRunning = true;
             _runFileSimulation = Globals.ENABLE_RUN_FILE_SIMULATION;
 
-            _mDataReceivedEvent = new System.Threading.ManualResetEvent(false);
-            _mItemsToProcess = new ConcurrentQueue<string>();
+            _dataReceivedEvent = new System.Threading.ManualResetEvent(false);
+            _itemsToProcess = new ConcurrentQueue<string>();
 
             // The same lane and team managers go to both GameManager and DataProcessor, so both
             // work on one shared state.
@@ -97,9 +97,9 @@ namespace Quatetro.Bradevo.Service.Networking
         /// Stores the host for RunProcessService; in file mode a tick starts a replay only when
         /// none is running.
         /// </summary>
-        public void ProcessTick(string hostTextFieldText)
+        public void ProcessTick(string host)
         {
-            _hostTextFieldText = hostTextFieldText;
+            _host = host;
             if (_runFileSimulation)
             {
                 if (!_fileSimulationRunning)
@@ -156,20 +156,20 @@ namespace Quatetro.Bradevo.Service.Networking
         {
           // Does nothing while a connected client exists, so repeated ticks reconnect only after a
           // failure or close.
-          if (_mTcpClient == null || !_mTcpClient.Connected)
+          if (_tcpClient == null || !_tcpClient.Connected)
           {
                 SetStatus("Connecting...");
             
-                if (_mTcpClient == null)
+                if (_tcpClient == null)
                 {
-                    _mTcpClient = new AsynchronousTCPClient(PackageEndTag);
-                    _mTcpClient.ConnectionClosed += ConnectionClosedHandler;
-                    _mTcpClient.DataReceived += DataReceivedHandler;
+                    _tcpClient = new AsynchronousTCPClient(PackageEndTag);
+                    _tcpClient.ConnectionClosed += ConnectionClosedHandler;
+                    _tcpClient.DataReceived += DataReceivedHandler;
                 }
                 // A missing or non-numeric PortNumber setting makes int.Parse throw, and nothing
                 // in this method catches it.
                 int receiverPort =int.Parse(System.Configuration.ConfigurationManager.AppSettings["PortNumber"]);
-                bool connected = _mTcpClient.Connect(_hostTextFieldText, receiverPort);
+                bool connected = _tcpClient.Connect(_host, receiverPort);
 
                 if (!connected)
                 {
@@ -186,7 +186,7 @@ namespace Quatetro.Bradevo.Service.Networking
                         // Send login request immediately after connecting
                         SNSPackage loginPackage = new SNSPackage();
                         loginPackage.AddPackageItems(new SNSLoginRequest { NotificationClientType = "Quatetro" });
-                        _mTcpClient.SendData(SNSParser.PackageToString(loginPackage));
+                        _tcpClient.SendData(SNSParser.PackageToString(loginPackage));
 
                         // Dequeue starts only after the login was sent; if sending throws, the
                         // error is logged and dequeue is not started.
@@ -207,8 +207,8 @@ namespace Quatetro.Bradevo.Service.Networking
         {
             // Each call adds one chunk of received text and signals the worker; the counter only
             // feeds the log line.
-            _mItemsToProcess.Enqueue(data);
-            _mDataReceivedEvent.Set();
+            _itemsToProcess.Enqueue(data);
+            _dataReceivedEvent.Set();
             _receivedPackageCounter++;
             Logger.Info($"{_receivedPackageCounter} package(s) received...");
         }
@@ -217,7 +217,7 @@ namespace Quatetro.Bradevo.Service.Networking
         {
             // Dequeue is ended before the immediate reconnect, which starts it again if the
             // connection succeeds.
-            _mTcpClient = null;
+            _tcpClient = null;
             _dataProcessor.EndRequestDequeue();
                 SetStatus("Connection to Sync server closed");
                 Logger.Info("Connection to Sync server closed");
@@ -227,11 +227,11 @@ namespace Quatetro.Bradevo.Service.Networking
 
         private void ParseDataReceived()
         {
-            while (_mIsRunning)
+            while (_isRunning)
             {
                 try
                 {
-                    while (_mItemsToProcess.TryDequeue(out string currentPackage))
+                    while (_itemsToProcess.TryDequeue(out string currentPackage))
                     {
                         // A null entry returns from the method, ending the worker loop and its
                         // thread.
@@ -242,10 +242,10 @@ namespace Quatetro.Bradevo.Service.Networking
                         // splitting removes the declaration, so it is put back before parsing. Two
                         // declared packages in one chunk give two bodies, and RemoveEmptyEntries
                         // drops the empty text before the first.
-                        string[] deliminator = new string[] { "<?xml version=\"1.0\" encoding=\"utf-8\"?>" };
-                        string[] packagesInterValue = currentPackage.Split(deliminator, StringSplitOptions.RemoveEmptyEntries);
+                        string[] delimiter = new string[] { "<?xml version=\"1.0\" encoding=\"utf-8\"?>" };
+                        string[] packages = currentPackage.Split(delimiter, StringSplitOptions.RemoveEmptyEntries);
 
-                        foreach (string package in packagesInterValue)
+                        foreach (string package in packages)
                         {
                             SNSPackage p = SNSParser.PackageFromString("<?xml version=\"1.0\" encoding=\"utf-8\"?>" + package);
                             // The receive time comes from the local clock after parsing,
@@ -268,13 +268,13 @@ namespace Quatetro.Bradevo.Service.Networking
                                         Logger.Info("{\"" + jsonPackage + "\"}");
                                     }
 
-                                    string PackagePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + $@"\Quatetro\Logs\packages\";
+                                    string packagePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Quatetro\Logs\packages\";
 
-                                    if (!Directory.Exists(PackagePath))
-                                        Directory.CreateDirectory(PackagePath);
+                                    if (!Directory.Exists(packagePath))
+                                        Directory.CreateDirectory(packagePath);
 
                                     // The archive counter keeps apart packages written in the same millisecond.
-                                    string filePath = PackagePath + "package-" + DateTime.Now.ToString("yyyy-M-d--hh-mm-ss-fff") + "-" + (++_archivedPackageCounter) + ".xml";
+                                    string filePath = packagePath + "package-" + DateTime.Now.ToString("yyyy-M-d--hh-mm-ss-fff") + "-" + (++_archivedPackageCounter) + ".xml";
                                     File.WriteAllText(filePath, "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + package);
                                     SetStatus("Writing package " + filePath);
                                 }
@@ -296,22 +296,19 @@ namespace Quatetro.Bradevo.Service.Networking
  
                 // The 5000 ms timeout means queued text is picked up within about five seconds
                 // even if no signal arrives.
-                _mDataReceivedEvent.Reset();
-                _mDataReceivedEvent.WaitOne(5000);
+                _dataReceivedEvent.Reset();
+                _dataReceivedEvent.WaitOne(5000);
             }
         }
 
         // File Simulation //
         void CheckFiles()
         {
+            while (_xmlFilePaths.Length > 0 && _fileSimulationRunning)
             {
-                while (_xmlFilePaths.Length > 0 && _fileSimulationRunning)
-                {
-                    ReadFilePackage();
-                    System.Threading.Thread.Sleep(100);
-                }
+                ReadFilePackage();
+                System.Threading.Thread.Sleep(100);
             }
-
         }
         private void StopSimulation()
         {
@@ -343,8 +340,8 @@ namespace Quatetro.Bradevo.Service.Networking
                     SetStatus("", string.Format("{0} file(s)...", _xmlFileCounter));
 
                     // parse xml as package
-                    var _package = SNSParser.PackageFromString(xmlString);
-                    _dataProcessor.AddPackage(_package);
+                    var package = SNSParser.PackageFromString(xmlString);
+                    _dataProcessor.AddPackage(package);
 
                 }
                 catch (Exception ex)

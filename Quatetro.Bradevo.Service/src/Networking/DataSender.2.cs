@@ -45,10 +45,10 @@ namespace Quatetro.Bradevo.Service.Networking
             Logger.Debug("Starting Games Dequeue and Post");
 
             // Blocks the caller until the post completes.
-            PostGamesAsyncNew().Wait();
+            PostGamesAsync().Wait();
         }
 
-        private async Task PostGamesAsyncNew()
+        private async Task PostGamesAsync()
         {
             IList<DB.Models.Game> gamesToPost =
                 _gameManager.GetGamesToPost();

@@ -1,7 +1,7 @@
 /*
  * Posts games the cache has not yet sent to the online platform. DequeueAndPostGames does nothing
  * unless both a centre uuid and a key were read from the registry at construction; otherwise it
- * blocks until PostGamesAsyncNew finishes. That method takes pending games from GameManager,
+ * blocks until PostGamesAsync finishes. That method takes pending games from GameManager,
  * serializes them with a fixed date format, wraps them with the key and sends them for the uuid.
  * Only after success does it mark each game sent through GameRepository.
  */
@@ -48,11 +48,11 @@ namespace Quatetro.Bradevo.Service.Networking
         {
             if (String.IsNullOrEmpty(bowlingCenterKey) || String.IsNullOrEmpty(bowlingCenterUuid)) return;
             Logger.Debug("Starting Games Dequeue and Post");
-            // .Wait blocks the calling thread; exceptions inside are caught in PostGamesAsyncNew.
-            PostGamesAsyncNew().Wait();
+            // .Wait blocks the calling thread; exceptions inside are caught in PostGamesAsync.
+            PostGamesAsync().Wait();
         }
 
-        private async Task PostGamesAsyncNew()
+        private async Task PostGamesAsync()
         {
             IList<Game> gamesToPost = _gameManager.GetGamesToPost();
 
@@ -64,17 +64,17 @@ namespace Quatetro.Bradevo.Service.Networking
             Logger.Info($"Games to post {gamesToPost.Count}");
             try
             {
-                IsoDateTimeConverter formattingDate= new IsoDateTimeConverter();
+                IsoDateTimeConverter dateConverter= new IsoDateTimeConverter();
                 // Dates become 24-hour text with a space in place of the ISO T and no time zone.
-                formattingDate.DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
+                dateConverter.DateTimeFormat = "yyyy-MM-dd HH:mm:ss";
                 // Every "-1111" in the serialized text is turned into JSON null.
-                var jsonGameData = JsonConvert.SerializeObject(gamesToPost, new JsonConverter[] {formattingDate}).Replace("-1111","null");
+                var jsonGameData = JsonConvert.SerializeObject(gamesToPost, new JsonConverter[] {dateConverter}).Replace("-1111","null");
                 var jsonPayload = $@"{{""key"":""{bowlingCenterKey}"", ""changeset"":{jsonGameData}}}";
                 Logger.Info($@"Payload: {jsonPayload.Replace(bowlingCenterKey, "***")}");
                 bool success = await _apiManager.SendSystemData(bowlingCenterUuid, jsonPayload);
                 if (!success)
                 {
-                    Logger.Info($@"Could not send the data through the API Manager");
+                    Logger.Info("Could not send the data through the API Manager");
                     isRequestInProgress = false;
                     return;
                 }
