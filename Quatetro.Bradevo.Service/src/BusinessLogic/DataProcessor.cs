@@ -49,15 +49,15 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 		{
 			List<Game> games = new List<Game>();
 			
-			foreach (SNSPackageItem bolPackage in package.PackageItemsArray)
+			foreach (SNSPackageItem packageItem in package.PackageItemsArray)
 			{
-				Logger.Debug(bolPackage);
+				Logger.Debug(packageItem);
 				// One failing item is logged and skipped; games already collected from earlier
 				// items are still saved.
 				try
 				{
 					// Lane Issued
-					if (bolPackage is SNSEventLaneIssued eventLaneIssued)
+					if (packageItem is SNSEventLaneIssued eventLaneIssued)
 					{
 						_laneManager.CreateOrResetLane(eventLaneIssued.LaneData.LaneNumber, true);
 						
@@ -74,7 +74,7 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 						continue;
 					}
 
-					if (bolPackage is SNSEventScoreCorrect eventScoreCorrect)
+					if (packageItem is SNSEventScoreCorrect eventScoreCorrect)
 					{
 						Game game = _gameManager.LoadGameByBradevoId(eventScoreCorrect.BowlerData.IdentifierBradevo);
 
@@ -109,15 +109,15 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 					}
 					
 					// Ball Thrown
-					SNSEventBallThrown eventball = bolPackage as SNSEventBallThrown;
+					SNSEventBallThrown eventBallThrown = packageItem as SNSEventBallThrown;
 
 					// Any other item type is ignored.
-					if (eventball == null)
+					if (eventBallThrown == null)
 					{
 						continue;
 					}
 
-					if (eventball.BallData.IsWarmUpBall)
+					if (eventBallThrown.BallData.IsWarmUpBall)
 					{
 						Logger.Debug("Warmup ball, we'll skip");
 						continue;
@@ -125,9 +125,9 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 					
 					try
 					{
-						Logger.Trace($"Package Received for player {eventball.BowlerData?.Name} on Lane {eventball.LaneData.LaneNumber} " +
-						              "[SCORESHEET DATA]: " + JsonConvert.SerializeObject(eventball.ScoresheetData) +
-						              "[BALL DATA]: " + JsonConvert.SerializeObject(eventball.BallData));
+						Logger.Trace($"Package Received for player {eventBallThrown.BowlerData?.Name} on Lane {eventBallThrown.LaneData.LaneNumber} " +
+						              "[SCORESHEET DATA]: " + JsonConvert.SerializeObject(eventBallThrown.ScoresheetData) +
+						              "[BALL DATA]: " + JsonConvert.SerializeObject(eventBallThrown.BallData));
 					}
 					catch (Exception e)
 					{
@@ -135,33 +135,33 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 					}
 					
 					// A missing lane is recreated as not issued, starting from this ball's frame.
-					if (_laneManager.GetLane(eventball.LaneData.LaneNumber) == null)
+					if (_laneManager.GetLane(eventBallThrown.LaneData.LaneNumber) == null)
 					{
 						// No idea why, but in some rare cases the lane is null when this id working. Maybe we lost the server connectio, or lane didn't get create properly
-						_laneManager.CreateOrResetLane(eventball.LaneData.LaneNumber, false, eventball.BallData.FrameNumber);
+						_laneManager.CreateOrResetLane(eventBallThrown.LaneData.LaneNumber, false, eventBallThrown.BallData.FrameNumber);
 					}
 					
-					_teamManager.CreateTeamIfDoesntExists(eventball.TeamData);
+					_teamManager.CreateTeamIfDoesntExists(eventBallThrown.TeamData);
 					
-					Game thisGame = _gameManager.LoadGameByBradevoId(eventball.BowlerData.IdentifierBradevo);
+					Game thisGame = _gameManager.LoadGameByBradevoId(eventBallThrown.BowlerData.IdentifierBradevo);
 
 					if (thisGame == null)
 					{
 						// Players not added until a Ball Thrown Package arrives
-						thisGame = _gameManager.CreateEmptyGame(eventball.BowlerData, eventball.LaneData.LaneNumber, eventball.TeamData);
+						thisGame = _gameManager.CreateEmptyGame(eventBallThrown.BowlerData, eventBallThrown.LaneData.LaneNumber, eventBallThrown.TeamData);
 					}
 					
-					_gameManager.SetScoresheetData(thisGame, eventball.ScoresheetData, eventball.BowlerData, eventball.BallData);
+					_gameManager.SetScoresheetData(thisGame, eventBallThrown.ScoresheetData, eventBallThrown.BowlerData, eventBallThrown.BallData);
 					// Stored one higher than the scoresheet value, e.g. a scoresheet game number
 					// of 0 becomes game 1.
-					thisGame.GameNumber = eventball.ScoresheetData.GameNumber + 1;
+					thisGame.GameNumber = eventBallThrown.ScoresheetData.GameNumber + 1;
 					
 					// -1 means no player number yet; the lane manager hands one out from the lane
 					// and current frame.
 					if (thisGame.PlayerNumber == -1)
 					{
 						thisGame.PlayerNumber = _laneManager.CreateLastPlayerNumber(thisGame.LaneNumber,
-							eventball.BallData.FrameNumber);
+							eventBallThrown.BallData.FrameNumber);
 					}
 
 					// Id above 0 means the game came from the table, so its stored rows get the
@@ -177,25 +177,25 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 						}
 					}
 					
-					Competition competition = _gameManager.FetchCompetitionByIdentifier(eventball.EventIdentifierBradevo);
+					Competition competition = _gameManager.FetchCompetitionByIdentifier(eventBallThrown.EventIdentifierBradevo);
 
 					// The new competition is saved, but competition stays null here, so this
 					// ball's game gets CompetitionId 1; later balls find the saved record.
 					if (competition == null)
 					{
 						_gameManager.SaveCompetition(new Competition {
-							CompetitionIdentifier = eventball.EventIdentifierBradevo
+							CompetitionIdentifier = eventBallThrown.EventIdentifierBradevo
 						});
 					}
 
 					thisGame.CompetitionId = competition?.Id ?? 1;
-					thisGame.IsCrossLane = eventball.IsCrosslane;
+					thisGame.IsCrossLane = eventBallThrown.IsCrosslane;
 					// Finally, some data without any scoresheets
-					thisGame.PlayerName = eventball.BowlerData?.Name;
+					thisGame.PlayerName = eventBallThrown.BowlerData?.Name;
 					// Replaces the lane with the bowler's home lane, which can differ on
 					// cross-lane play; the player number above was assigned using the lane held
 					// before this line.
-					thisGame.LaneNumber = eventball.BowlerData.HomeLane;
+					thisGame.LaneNumber = eventBallThrown.BowlerData.HomeLane;
 
 					games.Add(thisGame);
 				}

@@ -63,10 +63,10 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
         /// Player number always comes from the lane counter; the player id comes from the team
         /// counter when the bowler names a known team, and otherwise reuses the player number.
         /// </summary>
-        public Game CreateEmptyGame(SNSDataBowler bowler, int laneLaneNumber, SNSDataTeam ballThrownTeamData)
+        public Game CreateEmptyGame(SNSDataBowler bowler, int laneNumber, SNSDataTeam teamData)
         {
             // The lane must already exist, because GetLane returns null for unknown lanes.
-            var playerNumber = _laneManager.CreateLastPlayerNumber(laneLaneNumber);
+            var playerNumber = _laneManager.CreateLastPlayerNumber(laneNumber);
             var playerId = playerNumber;
             if (!string.IsNullOrEmpty(bowler.TeamIdentifier))
             {
@@ -87,26 +87,26 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
                 IsCrossLane = false,
                 GameNumber = 1,
                 ScoreType = 0,
-                LaneNumber = laneLaneNumber,
+                LaneNumber = laneNumber,
                 PlayerHcp = bowler.Handicap,
                 PlayerId = playerId,
                 PlayerName = bowler.Name,
                 PlayerNumber = playerNumber,
                 ScoreTotal = bowler.SeriesScratchTotal,
-                TeamHcp = ballThrownTeamData != null ? ballThrownTeamData.TeamHandicap : 0,
-                TeamId = ballThrownTeamData != null ? ballThrownTeamData.TeamIdentifier : "",
-                TeamName = bowler.TeamIdentifier == ballThrownTeamData?.TeamIdentifier ? ballThrownTeamData?.TeamName ?? "" : "",
+                TeamHcp = teamData != null ? teamData.TeamHandicap : 0,
+                TeamId = teamData != null ? teamData.TeamIdentifier : "",
+                TeamName = bowler.TeamIdentifier == teamData?.TeamIdentifier ? teamData?.TeamName ?? "" : "",
                 BradevoId = bowler.IdentifierBradevo
             };
         }
 
-        public void UpdateGameName(string bradevoId, int laneLaneNumber, SNSDataTeam ballThrownTeamData, SNSDataScoresheet scoreData)
+        public void UpdateGameName(string bradevoId, int laneNumber, SNSDataTeam teamData, SNSDataScoresheet scoreData)
         {
             var game = LoadGameByBradevoId(bradevoId);
             // Throws when no game exists for the id; a missing team name is set and saved.
             if (string.IsNullOrEmpty(game.TeamName))
             {
-                game.TeamName = ballThrownTeamData.TeamName ?? "";
+                game.TeamName = teamData.TeamName ?? "";
                 _gameRepository.UpdateGame(game);
             }
         }

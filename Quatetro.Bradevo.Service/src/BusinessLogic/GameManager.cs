@@ -48,12 +48,12 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
             return _gameRepository.FetchGameByBradevoId(bradevoId);
         }
 
-        public Game CreateEmptyGame(SNSDataBowler bowler, int laneLaneNumber, SNSDataTeam ballThrownTeamData)
+        public Game CreateEmptyGame(SNSDataBowler bowler, int laneNumber, SNSDataTeam teamData)
         {
             // A lane number is drawn for every new game, even when a team id is later used, so the
             // lane counter always advances. On a lane that is not issued, -1 is not greater than a
             // LastFrameNumber of 0 or more, so the result is -1.
-            var lastPlayerNumber = _laneManager.CreateLastPlayerNumber(laneLaneNumber, -1);
+            var lastPlayerNumber = _laneManager.CreateLastPlayerNumber(laneNumber, -1);
             var playerId = lastPlayerNumber;
 
             if (!string.IsNullOrEmpty(bowler.TeamIdentifier))
@@ -61,12 +61,12 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
                 var teamPlayerId = _teamManager.CreateLastPlayerId(bowler.TeamIdentifier);
                 // PlayerId takes the team's counter when TeamManager knows the team; otherwise it
                 // falls back to the lane number, which PlayerNumber always holds.
-                playerId = teamPlayerId.HasValue ? teamPlayerId.GetValueOrDefault() : lastPlayerNumber;
+                playerId = teamPlayerId ?? lastPlayerNumber;
             }
 
             // Arrays start empty and IsSent starts false until SetScoresheetData fills them. Team
             // fields fall back to 0 or an empty string when no team data is given.
-            var game = new Game
+            return new Game
             {
                 PinsArray = new int[0],
                 SpeedArray = new int[0],
@@ -79,19 +79,17 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
                 IsCrossLane = false,
                 GameNumber = 1,
                 ScoreType = 0,
-                LaneNumber = laneLaneNumber,
+                LaneNumber = laneNumber,
                 PlayerHcp = bowler.Handicap,
                 PlayerId = playerId,
                 PlayerName = bowler.Name,
                 PlayerNumber = lastPlayerNumber,
                 ScoreTotal = bowler.SeriesScratchTotal,
-                TeamHcp = ballThrownTeamData?.TeamHandicap ?? 0,
-                TeamId = ballThrownTeamData?.TeamIdentifier ?? "",
-                TeamName = ballThrownTeamData?.TeamName ?? "",
+                TeamHcp = teamData?.TeamHandicap ?? 0,
+                TeamId = teamData?.TeamIdentifier ?? "",
+                TeamName = teamData?.TeamName ?? "",
                 BradevoId = bowler.IdentifierBradevo
             };
-
-            return game;
         }
 
         public Competition FetchCompetitionByIdentifier(string eventIdentifier)
@@ -143,12 +141,12 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
                             // throw of the frame the variable IsScoreCorrected is activated on the scoresheet.
                             // so if the frame comes as such we have to correct the score to spare or strike based on the values
 
-                            var (calculatePindMask, invertedPinMask) = CreateInvertedPinMask(frame, ball);
+                            var (calculatedPinMask, invertedPinMask) = CreateInvertedPinMask(frame, ball);
                             // Both masks are rebuilt from ball scores instead of PinMask.
                             // currentMask now holds the inverted rebuilt value, so the strike
                             // check below uses it: a 10-pin first ball rebuilds to 1023 with an
                             // inverted value of 0.
-                            calculatedMask = calculatePindMask;
+                            calculatedMask = calculatedPinMask;
                             currentMask = invertedPinMask;
 
                             if (isBallSpare)
@@ -243,11 +241,11 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
         /// Pairs the frame's first ball with its second one, or with a new blank ball when the
         /// frame has only one, and reconciles their masks against their scores.
         /// </summary>
-        private (int validNumber, int invalidNumber) CalculateMask(SNSScoresheetFrame frame)
+        private (int firstMask, int secondMask) CalculateMask(SNSScoresheetFrame frame)
         {
-            var frameToCalculate = frame.Balls.First();
-            var secondBallOnFrame = frame.Balls.Count() > 1 ? frame.Balls[1] : new SNSScoresheetBall();
-            return FixIncorrectMaskForScore(frameToCalculate.BallScore, secondBallOnFrame.BallScore, frameToCalculate.PinMask, secondBallOnFrame.PinMask);
+            var firstBall = frame.Balls.First();
+            var secondBall = frame.Balls.Count() > 1 ? frame.Balls[1] : new SNSScoresheetBall();
+            return FixIncorrectMaskForScore(firstBall.BallScore, secondBall.BallScore, firstBall.PinMask, secondBall.PinMask);
         }
 
         /// <summary>
@@ -256,7 +254,7 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
         /// from the lowest free pins, avoiding the other ball's pins. When both disagree, the first
         /// is built from scratch and the second avoids it.
         /// </summary>
-        private (int frameBallCorrect, int secondBallCorrect) FixIncorrectMaskForScore(int firstScore, int secondScore, int firstMask, int secondMask)
+        private (int firstBallCorrect, int secondBallCorrect) FixIncorrectMaskForScore(int firstScore, int secondScore, int firstMask, int secondMask)
         {
             firstMask = firstMask ^ 1023;
             secondMask = secondMask ^ 1023;
@@ -267,17 +265,17 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
 
             if (!firstIsCorrect && secondIsCorrect)
             {
-                return (GeneratePosiblePinMask(firstScore, secondMask), secondMask);
+                return (GeneratePossiblePinMask(firstScore, secondMask), secondMask);
             }
 
             if (firstIsCorrect && !secondIsCorrect)
             {
-                return (firstMask, GeneratePosiblePinMask(secondScore, firstMask));
+                return (firstMask, GeneratePossiblePinMask(secondScore, firstMask));
             }
 
             // if we got to the bottom of this then both are not correct
-            var firstCreated = GeneratePosiblePinMask(firstScore, 0);
-            var secondCreated = GeneratePosiblePinMask(secondScore, firstCreated);
+            var firstCreated = GeneratePossiblePinMask(firstScore, 0);
+            var secondCreated = GeneratePossiblePinMask(secondScore, firstCreated);
             return (firstCreated, secondCreated);
         }
 
@@ -307,7 +305,7 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
         /// Example: score 3 with fixedMask 5 (bits 0 and 2) takes bits 1, 3 and 4, giving 26. When
         /// fewer free pins exist than the score, every free pin is returned.
         /// </summary>
-        private int GeneratePosiblePinMask(int score, int fixedMask)
+        private int GeneratePossiblePinMask(int score, int fixedMask)
         {
             if (score == 0) return 0;
             var scoreToCheck = score;
@@ -516,9 +514,9 @@ namespace Quatetro.Bradevo.Service.BusinessLogic
             return pinsValue.Sum(i => (int)Math.Pow(2, i));
         }
 
-        private Tuple<int, int> CreateInvertedPinMask(SNSScoresheetFrame frameBalls, SNSScoresheetBall frameBall)
+        private Tuple<int, int> CreateInvertedPinMask(SNSScoresheetFrame frame, SNSScoresheetBall frameBall)
         {
-            var calculatedInPins = CreatePinsForValue(frameBalls.Balls, frameBall);
+            var calculatedInPins = CreatePinsForValue(frame.Balls, frameBall);
             // The complement is taken before the zero fallback, so a zero-score ball returns 1023
             // for both values.
             var invertedCalculatedPins = 1023 - calculatedInPins;

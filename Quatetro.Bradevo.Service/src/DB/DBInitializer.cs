@@ -37,7 +37,7 @@ namespace Quatetro.Bradevo.Service.DB
             // format.
             string connectionString = $"Data Source={PathUtils.getDataPath("Cache_v2-1.sqlite")};Version=3;";
 
-            _dbConnection = new System.Data.SQLite.SQLiteConnection(connectionString);
+            _dbConnection = new SQLiteConnection(connectionString);
             _dbConnection.Open();
             return _dbConnection;
         }

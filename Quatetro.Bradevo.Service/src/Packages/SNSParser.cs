@@ -51,14 +51,14 @@ namespace Quatetro.Bradevo.Service.Packages
         {
             if (_packageTypesArray == null) Initialize();
 
-            var sw = new StringReader(xmlString);
+            var reader = new StringReader(xmlString);
 
             SNSPackage package;
             // Any deserialization failure is logged with the raw XML and turned into a package
             // holding one SNSError, so callers receive a package instead of an exception.
             try
             {
-                package = (SNSPackage)_pkgSerializer.Deserialize(sw);
+                package = (SNSPackage)_pkgSerializer.Deserialize(reader);
             }
             catch (Exception e)
             {
@@ -71,8 +71,7 @@ namespace Quatetro.Bradevo.Service.Packages
                 });
             }
 
-            sw.Close();
-            sw.Dispose();
+            reader.Dispose();
 
             return package;
         }

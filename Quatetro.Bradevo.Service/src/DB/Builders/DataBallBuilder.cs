@@ -20,15 +20,15 @@ namespace Quatetro.Bradevo.Service.DB.Builders
             return this;
         }
 
-        public DataBallBuilder WithFrameNumber(int FrameNumber)
+        public DataBallBuilder WithFrameNumber(int frameNumber)
         {
-            _snsDataBall.FrameNumber = FrameNumber;
+            _snsDataBall.FrameNumber = frameNumber;
             return this;
         }
 
-        public DataBallBuilder WithBallNumber(int BallNumber)
+        public DataBallBuilder WithBallNumber(int ballNumber)
         {
-            _snsDataBall.BallNumber = BallNumber;
+            _snsDataBall.BallNumber = ballNumber;
             return this;
         }
 

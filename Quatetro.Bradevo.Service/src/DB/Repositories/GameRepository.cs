@@ -93,8 +93,7 @@ namespace Quatetro.Bradevo.Service.DB.Repositories
 			{
 				// Insert leaves out the [Computed] properties and returns the new row id, so a
 				// positive value means a row was written.
-				long result = _dbConnection.Insert(game);
-				return result > 0;
+				return _dbConnection.Insert(game) > 0;
 			}
 			catch (Exception e)
 			{
@@ -109,8 +108,7 @@ namespace Quatetro.Bradevo.Service.DB.Repositories
 			try
 			{
 				// Dapper.Contrib matches the row on Id; true means a row was changed.
-				var result = _dbConnection.Update<Game>(game);
-				return result;
+				return _dbConnection.Update<Game>(game);
 			}
 			catch (Exception e)
 			{
