@@ -64,7 +64,7 @@ namespace Quatetro.Bradevo.Common.Utils
         {
             try
             {
-                bool permisson = false;
+                bool permission = false;
                 AWSCredentials credentials = new BasicAWSCredentials(Globals.ACCESS_KEY, Globals.SECRET_KEY);
                 var client = CreateClient(credentials);
                 S3FileInfo fileInfo = new S3FileInfo(client, "update.vendor.example/Releases", "Release-beta.data");
@@ -89,8 +89,8 @@ namespace Quatetro.Bradevo.Common.Utils
                     {
                         foreach (var item in customers)
                         {
-                            permisson = item.ToString().Equals(customer);
-                            if (permisson)
+                            permission = item.Equals(customer);
+                            if (permission)
                             {
                                 break;
                             }
@@ -98,7 +98,7 @@ namespace Quatetro.Bradevo.Common.Utils
                     }
                 }
 
-                return permisson && fileInfo.Exists;
+                return permission && fileInfo.Exists;
             }
             catch (AmazonS3Exception amazonS3Exception)
             {

@@ -59,17 +59,13 @@ namespace Quatetro.Bradevo.Common.Utils
             Logger.Trace("Sending data " + dataToSend );
             try
             {
-                object lockObject = new object();
-                lock (lockObject)
+                lock (m_connectionInfo)
                 {
-                    lock (m_connectionInfo)
-                    {
-                        byte[] data = Encoding.UTF8.GetBytes(dataToSend);
-                        m_connectionInfo.Socket.Send(data, 0, data.Length, SocketFlags.None);
-                    }
-
-                    return TCPClientSendResult.OK;
+                    byte[] data = Encoding.UTF8.GetBytes(dataToSend);
+                    m_connectionInfo.Socket.Send(data, 0, data.Length, SocketFlags.None);
                 }
+
+                return TCPClientSendResult.OK;
             }
             catch (Exception ex)
             {

@@ -41,10 +41,10 @@ namespace Quatetro.Bradevo.Common.Utils
         }
 
         public static void UnzipData(string version = "beta") {
-            String temp = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Quatetro\" + "Release-" + version + ".data";
-            using (var byteArray = ZipFile.Read(temp))
+            String releaseFile = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Quatetro\" + "Release-" + version + ".data";
+            using (var zip = ZipFile.Read(releaseFile))
             {
-                byteArray.ExtractAll(Globals.SERVICE_PATH, ExtractExistingFileAction.OverwriteSilently);
+                zip.ExtractAll(Globals.SERVICE_PATH, ExtractExistingFileAction.OverwriteSilently);
             }
         }
 

@@ -32,8 +32,7 @@ namespace Quatetro.Bradevo.Common.Utils
 
             // Always enable logging at info level
 
-            string loglevel = LogLevel.Info.Name;
-            SetSyslogLevel(loglevel);
+            SetSyslogLevel(LogLevel.Info.Name);
 
             // Configure file target folder to have it in a writable location
 
@@ -87,9 +86,8 @@ namespace Quatetro.Bradevo.Common.Utils
 
         public static bool isLoggingActive()
         {
-           // True only for Debug exactly, so Trace counts as inactive.
-           bool isActive = LogManager.Configuration.Variables["logLevel"].Render(LogEventInfo.CreateNullEvent()) == LogLevel.Debug.Name;
-            return isActive;
+            // True only for Debug exactly, so Trace counts as inactive.
+            return LogManager.Configuration.Variables["logLevel"].Render(LogEventInfo.CreateNullEvent()) == LogLevel.Debug.Name;
         }
     }
 }
