@@ -50,19 +50,19 @@ namespace Quatetro.Bradevo.Installer
                 try
                 {
 	                var latestVersion = AmazonUtility.GetLastStableVersion();
-	                var thereNewVersion = AmazonUtility.ThereIsReleaseVersion(args[1], latestVersion);
+	                var thereIsNewVersion = AmazonUtility.ThereIsReleaseVersion(args[1], latestVersion);
 	                
-	                if (!thereNewVersion)
+	                if (!thereIsNewVersion)
 	                {
 		                latestVersion = "beta";
-		                thereNewVersion =
+		                thereIsNewVersion =
 			                AmazonUtility.ThereIsBetaVersion(LocalConfigManager.getRegistry("uuid"));
 	                }
 
-	                if (thereNewVersion)
+	                if (thereIsNewVersion)
 	                {
 		                Logger.Info("Downloading Update: " + latestVersion);
-		                Console.WriteLine($"Downloading Update: " + latestVersion);
+		                Console.WriteLine("Downloading Update: " + latestVersion);
 
 		                var fileName = "Release-" + latestVersion + ".data";
 
@@ -74,7 +74,7 @@ namespace Quatetro.Bradevo.Installer
 		                if (!File.Exists(filePath))
 		                {
 			                Logger.Info("Release not downloaded.");
-			                Console.WriteLine($"Release not downloaded.");
+			                Console.WriteLine("Release not downloaded.");
 			                return;
 		                }
 
@@ -107,8 +107,8 @@ namespace Quatetro.Bradevo.Installer
 
 	                if (!File.Exists(filePath))
 	                {
-		                Console.WriteLine($"Release not downloaded.");
-		                Logger.Error($"Release not downloaded.");
+		                Console.WriteLine("Release not downloaded.");
+		                Logger.Error("Release not downloaded.");
 		                return;
 	                }
 
@@ -162,9 +162,9 @@ namespace Quatetro.Bradevo.Installer
 
                 ExtractPackage(packageFile);
 
-                string srcPath = Globals.SERVICE_PATH + @"\Quatetro.Bradevo.Service.exe";
+                string serviceExePath = Globals.SERVICE_PATH + @"\Quatetro.Bradevo.Service.exe";
 
-                if (File.Exists(srcPath))
+                if (File.Exists(serviceExePath))
                 {
                     InstallManager.CopyOrReplace("Quatetro.Bradevo.Installer.exe");
                     InstallManager.CopyOrReplace("Quatetro.Bradevo.Installer.exe.config");
@@ -257,14 +257,13 @@ namespace Quatetro.Bradevo.Installer
             shortcut.Save();
 
             // trigger the `run as administrator` - 21 byte, turn on bit 6 of that
-            using (var fs = new System.IO.FileStream(shortcutLocation, FileMode.Open, FileAccess.ReadWrite))
+            using (var fs = new FileStream(shortcutLocation, FileMode.Open, FileAccess.ReadWrite))
             {
                 fs.Seek(0x15, SeekOrigin.Begin);
                 fs.WriteByte(0x22);
             }
 
-            var path = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
-            Process.Start(Path.Combine(path, "Bowling Synchronizer.lnk"));
+            Process.Start(Path.Combine(deskDir, "Bowling Synchronizer.lnk"));
         }
     }
 }
